@@ -1,13 +1,11 @@
 using System;
-using Microsoft.Extensions.Logging;
+using Velopack.Logging;
 
 namespace Typer
 {
-  class FileLogger : ILogger
+  class FileLogger : IVelopackLogger
   {
-    public IDisposable BeginScope<TState>(TState state) => null;
-    public bool IsEnabled(LogLevel logLevel) => true;
-    public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
-      => Program.FileLog(formatter(state, exception));
+    public void Log(VelopackLogLevel logLevel, string message, Exception exception)
+      => Program.FileLog(message);
   }
 }

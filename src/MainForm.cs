@@ -34,7 +34,10 @@ namespace Typer
         private void MainForm_Load(object sender, System.EventArgs e)
         {
             if (Program.isDebug)
+            {
                 Location = new Point(700, 60);
+                new TestTextForm().Show();
+            }
 
             Text = "Ol Chiki Gaban";
             Icon = Properties.Resources.ic_app;

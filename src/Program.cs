@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Logging;
 using System;
 using System.IO;
 using System.Threading;
@@ -10,7 +9,11 @@ namespace Typer
 {
   static class Program
   {
+#if DEBUG
+    public static bool isDebug = true;
+#else
     public static bool isDebug = false;
+#endif
     public static Interceptor interceptor = null;
     private static CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
@@ -30,7 +33,7 @@ namespace Typer
 
       using (mutex)
       {
-        VelopackApp.Build().Run();
+        VelopackApp.Build().SetLogger(new FileLogger()).Run();
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
 
@@ -55,7 +58,7 @@ namespace Typer
       if (isDebug) return; // Don't run on development
       try
       {
-        var mgr = new UpdateManager("https://raw.githubusercontent.com/sarsamurmu/ocg-releases/main/", null, new FileLogger());
+        var mgr = new UpdateManager("https://raw.githubusercontent.com/sarsamurmu/ocg-releases/main/", null, null);
         var info = await mgr.CheckForUpdatesAsync();
         if (info == null) return;
         await mgr.DownloadUpdatesAsync(info);
