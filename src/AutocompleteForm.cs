@@ -14,6 +14,7 @@ namespace Typer
         public AutocompleteForm()
         {
             InitializeComponent();
+            ResizeRedraw = true;
             replacementFont = new Font(Fonts.OlChiki, 16);
         }
 
