@@ -119,6 +119,7 @@ namespace Typer
             this.dataGridView.MultiSelect = false;
             this.dataGridView.Name = "dataGridView";
             this.dataGridView.RowHeadersVisible = false;
+            this.dataGridView.RowTemplate.Height = 26;
             this.dataGridView.Size = new Size(328, 426);
             this.dataGridView.TabIndex = 0;
             this.dataGridView.CellValueChanged += new DataGridViewCellEventHandler(this.dataGridView1_CellValueChanged);

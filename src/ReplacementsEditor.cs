@@ -16,6 +16,7 @@ namespace Typer
         private DataGridView dataGridView;
         private Button saveBtn;
         private Button resetBtn;
+        private Button addBtn;
 
         public ReplacementsEditor()
         {
@@ -67,6 +68,15 @@ namespace Typer
             SetSource(Program.interceptor.DefaultReplacementMap);
         }
 
+        // Rows are added here rather than through the grid's new row, which Mono's grid can't
+        // commit when it is bound to a list.
+        void addBtn_Click(object sender, EventArgs e)
+        {
+            source.Add(new ReplacementData());
+            dataGridView.CurrentCell = dataGridView.Rows[source.Count - 1].Cells[0];
+            dataGridView.Focus();
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -81,11 +91,13 @@ namespace Typer
             this.dataGridView = new DataGridView();
             this.saveBtn = new Button();
             this.resetBtn = new Button();
+            this.addBtn = new Button();
             ((ISupportInitialize)(this.dataGridView)).BeginInit();
             this.SuspendLayout();
             // 
             // dataGridView
             // 
+            this.dataGridView.AllowUserToAddRows = false;
             this.dataGridView.AllowUserToResizeRows = false;
             this.dataGridView.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             this.dataGridView.BackgroundColor = Color.White;
@@ -95,6 +107,7 @@ namespace Typer
             this.dataGridView.Location = new Point(12, 12);
             this.dataGridView.MultiSelect = false;
             this.dataGridView.Name = "dataGridView";
+            this.dataGridView.RowTemplate.Height = 26;
             this.dataGridView.Size = new Size(328, 426);
             this.dataGridView.TabIndex = 0;
             // 
@@ -118,11 +131,22 @@ namespace Typer
             this.resetBtn.UseVisualStyleBackColor = true;
             this.resetBtn.Click += new EventHandler(this.resetBtn_Click);
             // 
+            // addBtn
+            // 
+            this.addBtn.Location = new Point(175, 455);
+            this.addBtn.Name = "addBtn";
+            this.addBtn.Size = new Size(75, 23);
+            this.addBtn.TabIndex = 3;
+            this.addBtn.Text = "Add";
+            this.addBtn.UseVisualStyleBackColor = true;
+            this.addBtn.Click += new EventHandler(this.addBtn_Click);
+            // 
             // ReplacementsEditor
             // 
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(343, 490);
+            this.Controls.Add(this.addBtn);
             this.Controls.Add(this.resetBtn);
             this.Controls.Add(this.saveBtn);
             this.Controls.Add(this.dataGridView);

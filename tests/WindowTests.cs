@@ -45,8 +45,11 @@ namespace Typer.Tests
             var editor = new ReplacementsEditor();
             editor.Show();
             var rows = (BindingList<ReplacementData>)Find<DataGridView>(editor, c => true).DataSource;
-            rows.Add(new ReplacementData() { ToReplace = "ᱟᱟ", ReplaceWith = "ᱟᱹ" });
-            rows.Add(new ReplacementData());
+            var addBtn = Find<Button>(editor, b => b.Text == "Add");
+            addBtn.PerformClick();
+            rows.Last().ToReplace = "ᱟᱟ";
+            rows.Last().ReplaceWith = "ᱟᱹ";
+            addBtn.PerformClick(); // left blank
             rows.Remove(rows.Single(r => r.ToReplace == "ᱼᱼ"));
             rows.Single(r => r.ToReplace == "ᱹᱹ").ReplaceWith = "ᱹ";
             Find<Button>(editor, b => b.Text == "Save").PerformClick();
