@@ -1,6 +1,8 @@
+using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -10,6 +12,42 @@ namespace Typer.Tests
     {
         static Control[] AllControls(Control parent)
             => parent.Controls.Cast<Control>().SelectMany(c => AllControls(c).Prepend(c)).ToArray();
+
+        [Fact]
+        public void StartRestoresPreferences()
+        {
+            File.WriteAllText("preferences.json", "{ \"ContextualKeys\": false, \"CustomHotkey\": true, \"HotkeyIdx\": 2 }");
+            Preferences.Load();
+            StartMainForm();
+            Assert.False(Find<CheckBox>(mainForm, c => c.Text == "Switch keys based on context").Checked);
+            Assert.Equal("F10", Find<ComboBox>(mainForm, c => true).SelectedItem);
+
+            // A real F10 from the X server: SendKeys under Mono gives function keys other codes.
+            var enableCheck = Find<CheckBox>(mainForm, c => c.Text == "Enable keyboard");
+            System.Diagnostics.Process.Start("xdotool", "key F10").WaitForExit();
+            for (var i = 0; i < 50 && enableCheck.Checked; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.False(enableCheck.Checked);
+        }
+
+        [Fact]
+        public async Task FailedUpdateIsLogged()
+        {
+            File.Delete("../log.txt");
+            Program.isDebug = false;
+            try
+            {
+                await Assert.ThrowsAnyAsync<Exception>(Program.UpdateApp);
+            }
+            finally
+            {
+                Program.isDebug = true;
+            }
+            Assert.Contains("Update failed", File.ReadAllText("../log.txt"));
+        }
 
         [Fact]
         public void VirtualKeyboardIsOneWindowShowingTheCurrentMap()
