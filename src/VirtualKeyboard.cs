@@ -6,6 +6,7 @@ namespace Typer
     public class VirtualKeyboard : Form
     {
         static VirtualKeyboard openOne;
+        Font olChikiFont;
 
         private System.ComponentModel.IContainer components = null;
         private FlowLayoutPanel keysPanel;
@@ -14,6 +15,7 @@ namespace Typer
         {
             InitializeComponent();
             Icon = Properties.Resources.ic_app;
+            olChikiFont = new Font(Fonts.OlChiki, 12);
         }
 
         public static void ShowOne()
@@ -44,7 +46,6 @@ namespace Typer
                 keysPanel.Controls[0].Dispose();
 
             var map = Program.interceptor.CurrentKeyMap;
-            var olChikiFont = new Font(Fonts.OlChiki, 12);
 
             foreach (var code in Program.interceptor.KeyMapDictOrder)
             {
