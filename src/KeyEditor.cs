@@ -11,6 +11,7 @@ namespace Typer
     public class KeyEditor : Form
     {
         BindingList<KeyData> source;
+        Font olChikiFont;
 
         private IContainer components = null;
         private DataGridView dataGridView;
@@ -20,6 +21,7 @@ namespace Typer
         public KeyEditor()
         {
             InitializeComponent();
+            olChikiFont = new Font(Fonts.OlChiki, 11);
         }
 
         private void KeyEditor_Load(object sender, EventArgs e)
@@ -51,7 +53,7 @@ namespace Typer
             dataGridView.ColumnHeadersDefaultCellStyle = style;
 
             dataGridView.Columns[1].DefaultCellStyle.Font =
-                dataGridView.Columns[2].DefaultCellStyle.Font = new Font(Fonts.OlChiki, 11);
+                dataGridView.Columns[2].DefaultCellStyle.Font = olChikiFont;
 
             style.Padding = new Padding(8, 0, 8, 0);
         }

@@ -11,6 +11,7 @@ namespace Typer
     public class ReplacementsEditor : Form
     {
         BindingList<ReplacementData> source;
+        Font olChikiFont;
 
         private IContainer components = null;
         private DataGridView dataGridView;
@@ -21,6 +22,7 @@ namespace Typer
         public ReplacementsEditor()
         {
             InitializeComponent();
+            olChikiFont = new Font(Fonts.OlChiki, 11);
         }
 
         private void ReplacementsEditor_Load(object sender, EventArgs e)
@@ -41,7 +43,7 @@ namespace Typer
             dataGridView.DataSource = source;
 
             dataGridView.Columns[0].DefaultCellStyle.Font =
-                dataGridView.Columns[1].DefaultCellStyle.Font = new Font(Fonts.OlChiki, 11);
+                dataGridView.Columns[1].DefaultCellStyle.Font = olChikiFont;
         }
 
         private void saveBtn_Click(object sender, EventArgs e)
