@@ -329,9 +329,9 @@ namespace Typer
           );
 
       if (_keyboardHookHandle.IsInvalid)
-        throw new Win32Exception($"Failed to attach keyboard hook: {System.Runtime.InteropServices.Marshal.GetLastWin32Error()}");
+        throw new Win32Exception($"Failed to attach keyboard hook: {Marshal.GetLastWin32Error()}");
       if (_mouseHookHandle.IsInvalid)
-        throw new Win32Exception($"Failed to attach mouse hook: {System.Runtime.InteropServices.Marshal.GetLastWin32Error()}");
+        throw new Win32Exception($"Failed to attach mouse hook: {Marshal.GetLastWin32Error()}");
     }
 
     public void ReleaseHooks()
@@ -346,20 +346,20 @@ namespace Typer
     public void SaveKeyMap() {
       var currState = new Dictionary<uint, (string, string)>();
 
-      foreach (var newKeyMap in CurrentKeyMap)
+      foreach (var item in CurrentKeyMap)
       {
-        var curr = CurrentKeyMap[newKeyMap.Key];
-        var def = DefaultKeyMap[newKeyMap.Key];
+        var curr = CurrentKeyMap[item.Key];
+        var def = DefaultKeyMap[item.Key];
 
         if (curr.Item1 != def.Item1 || curr.Item2 != def.Item2)
-          currState[newKeyMap.Key] = CurrentKeyMap[newKeyMap.Key];
+          currState[item.Key] = CurrentKeyMap[item.Key];
       }
 
       File.WriteAllText(keyMapFile, JsonConvert.SerializeObject(currState, Formatting.Indented));
     }
 
     public void LoadKeyMap() {
-      var _default = new Dictionary<uint, (string, string)>();
+      var keyMap = new Dictionary<uint, (string, string)>();
 
       if (File.Exists(keyMapFile))
       {
@@ -367,11 +367,11 @@ namespace Typer
         foreach (var item in DefaultKeyMap)
         {
           if (loadedJson.ContainsKey(item.Key))
-            _default[item.Key] = loadedJson[item.Key];
+            keyMap[item.Key] = loadedJson[item.Key];
           else
-            _default[item.Key] = DefaultKeyMap[item.Key];
+            keyMap[item.Key] = DefaultKeyMap[item.Key];
         }
-        CurrentKeyMap = _default.ToImmutableDictionary();
+        CurrentKeyMap = keyMap.ToImmutableDictionary();
       }
       else
         CurrentKeyMap = DefaultKeyMap;
@@ -499,7 +499,7 @@ namespace Typer
 
         PInvoke.SendInput(
             inputs,
-            System.Runtime.InteropServices.Marshal.SizeOf(typeof(INPUT))
+            Marshal.SizeOf(typeof(INPUT))
             );
 
         // Introduce a small delay between each backspace, or the app could stop the interceptor
@@ -546,7 +546,7 @@ namespace Typer
 
         PInvoke.SendInput(
             inputs,
-            System.Runtime.InteropServices.Marshal.SizeOf(typeof(INPUT))
+            Marshal.SizeOf(typeof(INPUT))
             );
 
         // Introduce a small delay between each key, or the app could stop the interceptor
@@ -577,15 +577,15 @@ namespace Typer
       var isSysDown = wParam.Equals((WPARAM)PInvoke.WM_SYSKEYDOWN);
 
       // Unmanaged to managed conversion
-      var kbLLDiff = Marshal.PtrToStructure(lParam, typeof(KBDLLHOOKSTRUCT));
+      var kbLLHookStruct = Marshal.PtrToStructure(lParam, typeof(KBDLLHOOKSTRUCT));
 
       // KBDLLHOOKSTRUCT, vkCode (DWORD)
-      var vkCode = ((KBDLLHOOKSTRUCT)kbLLDiff).vkCode;
+      var vkCode = ((KBDLLHOOKSTRUCT)kbLLHookStruct).vkCode;
 
       // Updating the states
       if (Enum.IsDefined(typeof(VIRTUAL_KEY), (ushort)vkCode))
       {
-        var vk = ((VIRTUAL_KEY)(ushort)vkCode);
+        var vk = (VIRTUAL_KEY)(ushort)vkCode;
         switch (vk)
         {
           case VIRTUAL_KEY.VK_SHIFT: // VK_SHIFT = VK_LSHIFT + VK_RSHIFT
