@@ -60,14 +60,14 @@ namespace Typer
 
         private void saveBtn_Click(object sender, EventArgs e)
         {
-            var new_map = new Dictionary<uint, (string, string)>();
+            var newMap = new Dictionary<uint, (string, string)>();
 
             foreach (var x in source)
             {
-                new_map.Add(x.Code, (x.Normal ?? "", x.Shift ?? ""));
+                newMap.Add(x.Code, (x.Normal ?? "", x.Shift ?? ""));
             }
 
-            Program.interceptor.CurrentKeyMap = new_map.ToImmutableDictionary();
+            Program.interceptor.CurrentKeyMap = newMap.ToImmutableDictionary();
             Program.interceptor.SaveKeyMap();
             Close();
         }
@@ -82,7 +82,7 @@ namespace Typer
             VirtualKeyboard.ShowOne(new Point() { X = Location.X + Size.Width + 20, Y = Location.Y});
         }
 
-        void dataGridView1_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        void dataGridView_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
         }
 
@@ -124,7 +124,7 @@ namespace Typer
             this.dataGridView.RowTemplate.Height = 26;
             this.dataGridView.Size = new Size(328, 426);
             this.dataGridView.TabIndex = 0;
-            this.dataGridView.CellValueChanged += new DataGridViewCellEventHandler(this.dataGridView1_CellValueChanged);
+            this.dataGridView.CellValueChanged += new DataGridViewCellEventHandler(this.dataGridView_CellValueChanged);
             // 
             // saveBtn
             // 

@@ -48,7 +48,7 @@ namespace Typer
 
         private void saveBtn_Click(object sender, EventArgs e)
         {
-            var new_map = new Dictionary<string, (string, long)>();
+            var newMap = new Dictionary<string, (string, long)>();
             // A new row has no order key yet: it goes after the last one.
             var lastOrderKey = source.Select(x => x.OrderKey).DefaultIfEmpty().Max();
 
@@ -57,10 +57,10 @@ namespace Typer
                 if (string.IsNullOrEmpty(x.ToReplace))
                     continue;
 
-                new_map[x.ToReplace] = (x.ReplaceWith ?? "", x.OrderKey > 0 ? x.OrderKey : ++lastOrderKey);
+                newMap[x.ToReplace] = (x.ReplaceWith ?? "", x.OrderKey > 0 ? x.OrderKey : ++lastOrderKey);
             }
 
-            Program.interceptor.CurrentReplacementMap = new_map.ToImmutableDictionary();
+            Program.interceptor.CurrentReplacementMap = newMap.ToImmutableDictionary();
             Program.interceptor.SaveReplacementMap();
             Close();
         }
