@@ -12,7 +12,7 @@ namespace Typer
         private System.ComponentModel.IContainer components = null;
         private CheckBox enableCheck;
         private CheckBox customKeyCheck;
-        private ComboBox comboBox1;
+        private ComboBox hotkeyCombo;
         private NotifyIcon notifyIcon;
         private CheckBox minimizeToTrayCheck;
         private Button editKeyBtn;
@@ -55,11 +55,11 @@ namespace Typer
 
 
             for (int i = 0; i < ic.Hotkeys.Length; i++)
-                comboBox1.Items.Add(ic.Hotkeys[i]);
+                hotkeyCombo.Items.Add(ic.Hotkeys[i]);
 
             customKeyCheck.Checked = Preferences.data.CustomHotkey;
 
-            comboBox1.SelectedIndex = ic.HotkeyIdx = customKeyCheck.Checked ? Preferences.data.HotkeyIdx : 0;
+            hotkeyCombo.SelectedIndex = ic.HotkeyIdx = customKeyCheck.Checked ? Preferences.data.HotkeyIdx : 0;
 
             minimizeToTrayCheck.Checked = Preferences.data.MinimizeToTray;
             showTrayTipCheck.Enabled = Preferences.data.MinimizeToTray;
@@ -69,13 +69,13 @@ namespace Typer
 
             ContextMenu menu = new ContextMenu();
 
-            MenuItem item1 = new MenuItem() { Index = 0, Text = "Open &Virtual Keyboard" };
-            MenuItem item4 = new MenuItem() { Index = 1, Text = "E&xit" };
+            MenuItem virtualKeyboardItem = new MenuItem() { Index = 0, Text = "Open &Virtual Keyboard" };
+            MenuItem exitItem = new MenuItem() { Index = 1, Text = "E&xit" };
 
-            item1.Click += (o, ps) => { clicked = false; VirtualKeyboard.ShowOne(); };
-            item4.Click += (o, ps) => { appClosing = true; Close(); };
+            virtualKeyboardItem.Click += (o, ps) => { clicked = false; VirtualKeyboard.ShowOne(); };
+            exitItem.Click += (o, ps) => { appClosing = true; Close(); };
 
-            menu.MenuItems.AddRange(new MenuItem[] { item1, item4 });
+            menu.MenuItems.AddRange(new MenuItem[] { virtualKeyboardItem, exitItem });
 
             notifyIcon.ContextMenu = menu;
             ic.autoForm = new AutocompleteForm();
@@ -85,10 +85,10 @@ namespace Typer
 
         private void customKeyCheck_CheckedChanged(object sender, System.EventArgs e)
         {
-            Preferences.data.CustomHotkey = comboBox1.Enabled = customKeyCheck.Checked;
+            Preferences.data.CustomHotkey = hotkeyCombo.Enabled = customKeyCheck.Checked;
 
             if (!customKeyCheck.Checked)
-                comboBox1.SelectedIndex = 0;
+                hotkeyCombo.SelectedIndex = 0;
 
             Preferences.Save();
         }
@@ -100,16 +100,16 @@ namespace Typer
             Preferences.Save();
         }
 
-        void comboBox1_SelectedIndexChanged(object sender, System.EventArgs e)
+        void hotkeyCombo_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            Preferences.data.HotkeyIdx = ic.HotkeyIdx = comboBox1.SelectedIndex;
+            Preferences.data.HotkeyIdx = ic.HotkeyIdx = hotkeyCombo.SelectedIndex;
             Preferences.Save();
         }
 
         System.Action updateIcon => () =>
         {
             notifyIcon.Icon = ic.Enabled ? Properties.Resources.ic_nactive : Properties.Resources.ic_ninactive;
-            notifyIcon.Text = $"Ol Chiki Gaban - " + (ic.Enabled ? "Enabled" : "Disabled");
+            notifyIcon.Text = "Ol Chiki Gaban - " + (ic.Enabled ? "Enabled" : "Disabled");
         };
 
         bool balloonTipShown = false;
@@ -158,7 +158,7 @@ namespace Typer
 
                 if (!balloonTipShown && Preferences.data.ShowTrayTip)
                 {
-                    notifyIcon.BalloonTipText = $"Click the app icon in notification tray to on/off the keyboard. Double click to open options.";
+                    notifyIcon.BalloonTipText = "Click the app icon in notification tray to on/off the keyboard. Double click to open options.";
                     notifyIcon.ShowBalloonTip(1000);
                     balloonTipShown = true;
                 }
@@ -231,7 +231,7 @@ namespace Typer
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm));
             this.enableCheck = new CheckBox();
             this.customKeyCheck = new CheckBox();
-            this.comboBox1 = new ComboBox();
+            this.hotkeyCombo = new ComboBox();
             this.notifyIcon = new NotifyIcon(this.components);
             this.minimizeToTrayCheck = new CheckBox();
             this.editKeyBtn = new Button();
@@ -268,16 +268,16 @@ namespace Typer
             this.customKeyCheck.UseVisualStyleBackColor = true;
             this.customKeyCheck.CheckedChanged += new System.EventHandler(this.customKeyCheck_CheckedChanged);
             // 
-            // comboBox1
+            // hotkeyCombo
             // 
-            this.comboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
-            this.comboBox1.Enabled = false;
-            this.comboBox1.FormattingEnabled = true;
-            this.comboBox1.Location = new Point(168, 37);
-            this.comboBox1.Name = "comboBox1";
-            this.comboBox1.Size = new Size(142, 21);
-            this.comboBox1.TabIndex = 4;
-            this.comboBox1.SelectedIndexChanged += new System.EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.hotkeyCombo.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.hotkeyCombo.Enabled = false;
+            this.hotkeyCombo.FormattingEnabled = true;
+            this.hotkeyCombo.Location = new Point(168, 37);
+            this.hotkeyCombo.Name = "hotkeyCombo";
+            this.hotkeyCombo.Size = new Size(142, 21);
+            this.hotkeyCombo.TabIndex = 4;
+            this.hotkeyCombo.SelectedIndexChanged += new System.EventHandler(this.hotkeyCombo_SelectedIndexChanged);
             // 
             // notifyIcon
             // 
@@ -413,7 +413,7 @@ namespace Typer
             this.Controls.Add(this.editKeyBtn);
             this.Controls.Add(this.minimizeToTrayCheck);
             this.Controls.Add(this.makerInfo);
-            this.Controls.Add(this.comboBox1);
+            this.Controls.Add(this.hotkeyCombo);
             this.Controls.Add(this.customKeyCheck);
             this.Controls.Add(this.enableCheck);
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
