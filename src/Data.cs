@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
+using Windows.Win32.UI.Input.KeyboardAndMouse;
 
 namespace Typer {
     /// <summary>
@@ -14,18 +15,18 @@ namespace Typer {
         public uint Code;
         public string Key {
             get {
-                // Codes 190, 192 and 189 are punctuation keys whose code is not their character,
-                // and 96 to 105 are the numpad digits, so 99 gives "Numpad 3".
-                if (Code == 190)
+                // The punctuation keys' codes are not their characters, and the numpad digits are
+                // named by their digit, so VK_NUMPAD3 gives "Numpad 3".
+                if (Code == (uint)VIRTUAL_KEY.VK_OEM_PERIOD)
                     return "Period";
-                else if (Code == 192)
+                else if (Code == (uint)VIRTUAL_KEY.VK_OEM_3)
                     return "Backquote";
-                else if (Code == 189)
+                else if (Code == (uint)VIRTUAL_KEY.VK_OEM_MINUS)
                     return "Dash";
-                else if (Code >= 96 && Code <= 105)
-                    return "Numpad " + (Code - 96);
+                else if (Code >= (uint)VIRTUAL_KEY.VK_NUMPAD0 && Code <= (uint)VIRTUAL_KEY.VK_NUMPAD9)
+                    return "Numpad " + (Code - (uint)VIRTUAL_KEY.VK_NUMPAD0);
                 else
-                    return ((char)Code).ToString() ?? "";
+                    return ((char)Code).ToString();
             }
         }
         public string Normal { get; set; }
